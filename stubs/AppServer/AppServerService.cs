@@ -235,7 +235,7 @@ namespace AppServer
 		{
 			CheckLogin();
 			pDataOUT = pArrPrograma.Select(code => Scalar("select RUTA from PROGRAMAS where CODIGO = ?", code))
-				.Select(path => path == null ? null : path + " " + pStParams).ToArray();
+				.Select(path => path == null ? null : (object)(path + " " + pStParams)).ToArray();
 		}
 
 		public int GenerarRMT(object[] pDataIN)
