@@ -61,21 +61,25 @@ namespace AppServer
 			return ((string)packet ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
-		/// <summary>Runs sql and packs at most count rows (all when count is negative).</summary>
-		private static string Query(string sql, IEnumerable<object> values, int count, out int rows)
+		/// <summary>Runs sql and gives at most count rows (all when count is negative).</summary>
+		private static List<object[]> Rows(string sql, IEnumerable<object> values, int count)
 		{
-			List<string> lines = new List<string>();
+			List<object[]> rows = new List<object[]>();
 			lock (Db)
 				using (IDbCommand command = Command(sql, values))
 				using (IDataReader reader = command.ExecuteReader())
-					while ((count < 0 || lines.Count < count) && reader.Read())
+					while ((count < 0 || rows.Count < count) && reader.Read())
 					{
 						object[] fields = new object[reader.FieldCount];
 						reader.GetValues(fields);
-						lines.Add(string.Join("\t", fields.Select(f => Convert.ToString(f, CultureInfo.InvariantCulture))));
+						rows.Add(fields.Select(Field).ToArray());
 					}
-			rows = lines.Count;
-			return string.Join("\n", lines);
+			return rows;
+		}
+
+		private static string Packet(IEnumerable<object[]> rows)
+		{
+			return string.Join("\n", rows.Select(row => string.Join("\t", row.Select(f => Convert.ToString(f, CultureInfo.InvariantCulture)))));
 		}
 
 		private static string[] Columns(string table)
@@ -119,16 +123,17 @@ namespace AppServer
 		public object AS_GetProviderNames()
 		{
 			CheckLogin();
-			int rows;
-			return Query("select name from sqlite_master where type = 'table' and name not like 'sqlite%' order by name",
-				new object[0], -1, out rows);
+			return Packet(Rows("select name from sqlite_master where type = 'table' and name not like 'sqlite%' order by name",
+				new object[0], -1));
 		}
 
 		public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
 		{
 			CheckLogin();
 			string sql = string.IsNullOrEmpty(CommandText) ? "select * from " + ProviderName : CommandText;
-			return Query(sql, Params ?? new object[0], Count, out RecsOut);
+			List<object[]> rows = Rows(sql, Params ?? new object[0], Count);
+			RecsOut = rows.Count;
+			return Packet(rows);
 		}
 
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -161,9 +166,8 @@ namespace AppServer
 		public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
 		{
 			CheckLogin();
-			int rows;
-			return Query("select * from " + ProviderName + " where \"" + Columns(ProviderName)[0] + "\" = ?",
-				new[] { Row }, -1, out rows);
+			return Packet(Rows("select * from " + ProviderName + " where \"" + Columns(ProviderName)[0] + "\" = ?",
+				new[] { Row }, -1));
 		}
 
 		public object AS_DataRequest(string ProviderName, object[] Data)
@@ -182,18 +186,9 @@ namespace AppServer
 		public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
 		{
 			CheckLogin();
-			List<object> rows = new List<object>();
 			try
 			{
-				lock (Db)
-					using (IDbCommand command = Command((string)pDataIN[0], pDataIN.Skip(1)))
-					using (IDataReader reader = command.ExecuteReader())
-						while (reader.FieldCount > 0 && reader.Read())
-						{
-							object[] fields = new object[reader.FieldCount];
-							reader.GetValues(fields);
-							rows.Add(fields.Select(Field).ToArray());
-						}
+				pDataOUT = Rows((string)pDataIN[0], pDataIN.Skip(1), -1).ToArray<object>();
 			}
 			catch (SqliteException ex)
 			{
@@ -201,7 +196,6 @@ namespace AppServer
 				pStError = ex.Message;
 				return 1;
 			}
-			pDataOUT = rows.ToArray();
 			pStError = "";
 			return 0;
 		}

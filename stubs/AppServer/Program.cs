@@ -14,11 +14,6 @@ namespace AppServer
 		/// </summary>
 		public static int Main(string[] args)
 		{
-			if (args.Length < 3)
-			{
-				Console.Error.WriteLine("Uso: AppServer.exe HOST:PORT SERVICIO USUARIO:CLAVE...");
-				return 2;
-			}
 			Dictionary<string, string> users = new Dictionary<string, string>();
 			for (int i = 2; i < args.Length; i++)
 			{
