@@ -20,8 +20,8 @@ namespace ProxyBridge
 		#region IAppServer Members
 
         /// <summary>
-        /// Replaced on every Set_Appserver and reconnect. The old channel is dropped without being
-        /// closed, and only the current one is closed by Dispose.
+        /// Replaced on every Set_Appserver and reconnect. The old channel is aborted, and only the
+        /// current one is closed by Dispose.
         /// </summary>
         private ServiceReference.IAppServerWcf com;
         /// <summary>
@@ -45,9 +45,8 @@ namespace ProxyBridge
             object _returnValue;
             try
             {
-                // Data provider calls retry once after a communication or timeout error. Any
-                // failure of that retry escapes the handler and reaches the COM caller as whatever
-                // the runtime makes of the raw exception.
+                // After a communication or timeout error this call reconnects and logs in again, but
+                // unlike the data provider calls that read, it does not resend.
                 _returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_returnValue == null)
                 {
@@ -72,32 +71,14 @@ namespace ProxyBridge
                 // this catch block unwrapped.
                 InicializaServer();
 
-                // This resends the same Delta. If the first attempt reached the server before the
-                // channel broke, the updates may be applied twice.
-                _returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_returnValue == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return _returnValue;
-                }
-
+                // The same Delta is not resent. If the first attempt reached the server before the
+                // channel broke, the updates would be applied twice.
+                throw new System.Runtime.InteropServices.COMException(ex1.Message);
             }
             catch (TimeoutException ex2)
             {
                 InicializaServer();
-
-                _returnValue = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_returnValue == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return _returnValue;
-                }
+                throw new System.Runtime.InteropServices.COMException(ex2.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -507,8 +488,8 @@ namespace ProxyBridge
         {
             try
             { 
-                // EjecutarSQL retries once after a reconnect, like the data provider calls. The
-                // input is cast again on each path because each catch block has its own scope.
+                // After a communication or timeout error EjecutarSQL reconnects but does not send
+                // the statement again, since it may already have run on the server.
                 object[] PDataIN = (object[])pDataIN;
                 object[] ObjetoRetorno;
                 int res = this.com.EjecutarSQL(PDataIN, out ObjetoRetorno, out pStError);
@@ -522,20 +503,12 @@ namespace ProxyBridge
             catch (System.ServiceModel.CommunicationException ex1)
             {
                 InicializaServer();
-                object[] PDataIN1 = (object[])pDataIN;
-                object[] ObjetoRetorno1;
-                int res1 = this.com.EjecutarSQL(PDataIN1, out ObjetoRetorno1, out pStError);
-                pDataOUT = ObjetoRetorno1;
-                return res1;
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException ex2)
             {
                 InicializaServer();
-                object[] PDataIN2 = (object[])pDataIN;
-                object[] ObjetoRetorno2;
-                int res2 = this.com.EjecutarSQL(PDataIN2, out ObjetoRetorno2, out pStError);
-                pDataOUT = ObjetoRetorno2;
-                return res2;
+                throw new System.Runtime.InteropServices.COMException(ex2.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {
@@ -574,7 +547,10 @@ namespace ProxyBridge
             this.g_valueA=valueA;
             this.g_valueB=valueB;
             // Creating a new channel starts a new session. This contract requires sessions, so a
-            // login has to follow before session-bound calls.
+            // login has to follow before session-bound calls. The previous channel is aborted so that
+            // its session is released.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com  = new ServiceWrapper<ProxyBridge.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
         
@@ -586,7 +562,8 @@ namespace ProxyBridge
 		public void Dispose()
 		{
             // A faulted channel must be aborted, because Close on it throws. Other states are
-            // closed gracefully, and that Close can itself throw.
+            // closed gracefully; when that Close throws, the channel is aborted before the
+            // exception goes on.
             if (this.com != null)
             {
                 IClientChannel channel = (IClientChannel)this.com;
@@ -596,7 +573,15 @@ namespace ProxyBridge
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (Exception)
+                    {
+                        channel.Abort();
+                        throw;
+                    }
                 }
             }
 		}

@@ -6,6 +6,7 @@ namespace Tests
 	using System.Net.Sockets;
 	using System.Runtime.InteropServices;
 	using System.ServiceModel;
+	using System.Threading;
 	using ProxyBridge;
 	using Xunit;
 
@@ -166,7 +167,9 @@ namespace Tests
 			int count;
 			object parameters = new object[0];
 			Assert.Equal("1", proxies[0].AS_GetRecords(null, -1, out count, 0, "select 1", ref parameters, ref ownerData));
+			Assert.Throws<COMException>(() => proxies[1].AS_ApplyUpdates("RMT", "", 0, out count, ref ownerData));
 			Assert.Equal(DBNull.Value, proxies[1].AS_ApplyUpdates("RMT", "", 0, out count, ref ownerData));
+			Assert.Throws<COMException>(() => proxies[2].EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
 			Assert.Equal(0, proxies[2].EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
 			Assert.Throws<COMException>(() => Execute(proxies[3], "select 1"));
 			COMException ex = Assert.Throws<COMException>(() => proxies[4].Generic(new object[] { "a" }, out dataOut));
@@ -188,6 +191,80 @@ namespace Tests
 				AppServerProxy proxy = LogIn();
 				proxy.Dispose();
 				Assert.Throws<COMException>(() => proxy.BuscarFechaServidor());
+			}
+		}
+
+		/// <summary>
+		/// Relays connections from 127.0.0.2 to the host on the same port. Once Cut is set, the
+		/// server's next reply closes its connection instead of reaching the client, as when a channel
+		/// breaks after the server ran the call.
+		/// </summary>
+		private class Relay
+		{
+			public volatile bool Cut;
+			public readonly string Address;
+
+			public Relay(string hostAddress)
+			{
+				int port = int.Parse(hostAddress.Split(':')[1]);
+				TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.2"), port);
+				listener.Start();
+				Address = "127.0.0.2:" + port;
+				new Thread(() =>
+				{
+					while (true)
+					{
+						TcpClient client = listener.AcceptTcpClient();
+						TcpClient server = new TcpClient("127.0.0.1", port);
+						new Thread(() => Pump(client, server, false)) { IsBackground = true }.Start();
+						new Thread(() => Pump(server, client, true)) { IsBackground = true }.Start();
+					}
+				}) { IsBackground = true }.Start();
+			}
+
+			private void Pump(TcpClient from, TcpClient to, bool replies)
+			{
+				byte[] buffer = new byte[65536];
+				try
+				{
+					int read;
+					while ((read = from.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+					{
+						if (replies && Cut)
+						{
+							Cut = false;
+							break;
+						}
+						to.GetStream().Write(buffer, 0, read);
+					}
+				}
+				catch (Exception)
+				{
+				}
+				from.Close();
+				to.Close();
+			}
+		}
+
+		[Fact]
+		public void UpdateThatReachedTheServerBeforeTheChannelBrokeIsNotSentAgain()
+		{
+			using (Host())
+			{
+				Relay relay = new Relay(address);
+				AppServerProxy proxy = new AppServerProxy();
+				proxy.Set_Appserver(relay.Address, "AppServer");
+				object dataOut;
+				string error;
+				int count;
+				Assert.Equal(0, proxy.ProgramLogin(new object[] { "admin", "secreto" }, out dataOut, out error));
+				Execute(proxy, "create table VENTAS (CODIGO)");
+				relay.Cut = true;
+				Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("VENTAS", "V1", 0, out count, ref ownerData));
+				relay.Cut = true;
+				Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "insert into VENTAS values ('V2')" }, out dataOut, out error));
+				object parameters = DBNull.Value;
+				Assert.Equal("V1\nV2", proxy.AS_GetRecords("VENTAS", -1, out count, 0, null, ref parameters, ref ownerData));
 			}
 		}
 	}
