@@ -99,9 +99,8 @@ namespace ProxyBridge
                 Params = "";
 
             object[] MyParams;
-            // The DBNull test is always true once the array test passes. Any non-array value, for
-            // example a single string, is wrapped as { value }.
-            if(Params is object[] && !(Params is System.DBNull))
+            // Any non-array value, for example a single string, is wrapped as { value }.
+            if(Params is object[])
                 MyParams = (object[])Params;
             else
                 MyParams = new object[] { Params };
