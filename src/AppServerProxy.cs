@@ -285,10 +285,9 @@ namespace ProxyBridge
             try
             {
                 g_data_in = p_data_in;
-                object[] apData_in = (object[])p_data_in;
                 object[] lstData_out;
 
-                int WiRes = this.com.ProgramLogin(apData_in, out lstData_out, out p_txtError);
+                int WiRes = this.com.ProgramLogin((object[])p_data_in, out lstData_out, out p_txtError);
                 p_data_out = lstData_out;
                 return WiRes;
             }
@@ -409,9 +408,8 @@ namespace ProxyBridge
             
             try
             { 
-                object[] PArrPrograma = (object[])pArrPrograma;
                 object[] ObjetoRetorno;
-                this.com.BuscarPathProgramaArreglo(PArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ObjetoRetorno);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ObjetoRetorno);
                 pDataOUT = ObjetoRetorno;
             }
             catch (FaultException ex)
@@ -436,9 +434,7 @@ namespace ProxyBridge
         {
             try
             { 
-                object[] PDataIN = (object[])pDataIN;
-                int res = this.com.GenerarRMT(PDataIN);
-                return res;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -462,8 +458,7 @@ namespace ProxyBridge
         {
             try
             { 
-                object[] PDataIN = (object[])pDataIN;
-                this.com.AsignaEmpresa(PDataIN);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -489,9 +484,8 @@ namespace ProxyBridge
             { 
                 // After a communication or timeout error EjecutarSQL reconnects but does not send
                 // the statement again, since it may already have run on the server.
-                object[] PDataIN = (object[])pDataIN;
                 object[] ObjetoRetorno;
-                int res = this.com.EjecutarSQL(PDataIN, out ObjetoRetorno, out pStError);
+                int res = this.com.EjecutarSQL((object[])pDataIN, out ObjetoRetorno, out pStError);
                 pDataOUT = ObjetoRetorno;
                 return res;
             }
